@@ -24,11 +24,8 @@ namespace KNmRpvedBD.ServiceReference {
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRpvedWCF/AS_DataRequest", ReplyAction="http://kactus/IKNmRpvedWCF/AS_DataRequestResponse")]
         object AS_DataRequest(string ProviderName, object[] Data);
         
-        /// <summary>
-        /// No known-type attribute is set, so a returned array is deserialized using only the types
-        /// known to the contract as a whole.
-        /// </summary>
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRpvedWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmRpvedWCF/AS_GetProviderNamesResponse")]
+        [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRpvedWCF/AS_GetParams", ReplyAction="http://kactus/IKNmRpvedWCF/AS_GetParamsResponse")]
