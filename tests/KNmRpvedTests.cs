@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
-using KNmRpvedBD;
 using Xunit;
 
 namespace KNmRpvedBD.Tests
