@@ -23,8 +23,8 @@ namespace KNmRpvedBD
         /// </summary>
         void Set_Appserver(string valueA, string valueB);    
 	    /// <summary>
-	    /// Returns the service's result code; the reconnect path treats 1 as a failed login, and a
-	    /// lost connection or timeout returns 0 with the message in p_txtError.
+	    /// Returns the service's result code; the reconnect path treats 1 as a failed login, and so a
+	    /// lost connection or timeout, which returns 0 with the message in p_txtError.
 	    /// </summary>
 	    Int32 ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);    
 	    Int32 Generic(Object pDataIN, out Object pDataOUT);        
@@ -316,25 +316,26 @@ namespace KNmRpvedBD
 
         /// <summary>
         /// Rebuilds the channel from the saved address values and logs in again with the saved
-        /// payload. A result code of 1 throws the service's error text; any other code counts as
-        /// success. This relies on Set_Appserver and ProgramLogin having succeeded once before.
+        /// payload. A result code of 1, or a lost connection (ProgramLogin then leaves the integer
+        /// 0 in g_data_out), throws the error text; any other code counts as success. This relies
+        /// on Set_Appserver and ProgramLogin having succeeded once before.
         /// </summary>
         private void InicializaServer()
         {
             // The channel has to be replaced before the login, because a faulted WCF channel
             // cannot be used again.
             Set_Appserver(g_valueA, g_valueB);
-            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is Int32)
                 throw new COMException(g_Txterror);
         }
 
         /// <summary>
-        /// Saves both values for reconnects and replaces the channel; the old one is neither closed
-        /// nor aborted here.
+        /// Saves both values for reconnects and replaces the channel; the old one is aborted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA; g_valueB = valueB;
+            if (com != null) ((IClientChannel)com).Abort();
 
             // Nuevo descubrimiento
             var discover = new ServiceWrapper<IKNmRpvedWCF>(valueA, valueB);

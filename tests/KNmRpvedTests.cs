@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KNmRpvedBD.Tests
@@ -194,6 +195,15 @@ namespace KNmRpvedBD.Tests
             Assert.Equal(0, login.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
             Assert.NotEqual("", error);
             Assert.Equal("Usuario o clave no válidos", Assert.Throws<COMException>(() => GetRecords(refused, "Inactivos", "", ref param, out count)).Message);
+
+            // Where the server only accepts and drops connections, the new login fails too and
+            // the call is not retried.
+            var dropping = new TcpListener(IPAddress.Loopback, 0);
+            dropping.Start();
+            Task.Run(() => { while (true) dropping.AcceptTcpClient().Close(); });
+            records.Set_Appserver("localhost:" + ((IPEndPoint)dropping.LocalEndpoint).Port, "KNmRpvedWCF");
+            Assert.Throws<COMException>(() => Apply(records, "Inactivos", new object[0]));
+            dropping.Stop();
         }
     }
 }
