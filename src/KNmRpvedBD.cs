@@ -23,8 +23,8 @@ namespace KNmRpvedBD
         /// </summary>
         void Set_Appserver(string valueA, string valueB);    
 	    /// <summary>
-	    /// Returns the service's result code; the reconnect path treats 1 as a failed login, and so a
-	    /// lost connection or timeout, which returns 0 with the message in p_txtError.
+	    /// Returns the service's result code; a lost connection or timeout returns 0 with the message
+	    /// in p_txtError. The reconnect path treats both 1 and a lost connection as a failed login.
 	    /// </summary>
 	    Int32 ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);    
 	    Int32 Generic(Object pDataIN, out Object pDataOUT);        
