@@ -400,11 +400,11 @@ namespace KNmRpvedBD
             }
             catch (CommunicationException Error2)
             {
-                throw new COMException(Error2.GetType().FullName + Message); ;
+                throw new COMException(Error2.GetType().FullName + Message);
             }
             catch (TimeoutException Error3)
             {
-                throw new COMException(Error3.GetType().FullName + Message); ;
+                throw new COMException(Error3.GetType().FullName + Message);
             }
             catch (Exception Error4)
             {
@@ -428,11 +428,11 @@ namespace KNmRpvedBD
             }
             catch (CommunicationException Error2)
             {
-                throw new COMException(Error2.GetType().FullName + "  " + Message); ;
+                throw new COMException(Error2.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException Error3)
             {
-                throw new COMException(Error3.GetType().FullName + "  " + Message); ;
+                throw new COMException(Error3.GetType().FullName + "  " + Message);
             }
             catch (Exception Error4)
             {
@@ -452,11 +452,11 @@ namespace KNmRpvedBD
             }
             catch (CommunicationException Error2)
             {
-                throw new COMException(Error2.GetType().FullName + "  " + Message); ;
+                throw new COMException(Error2.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException Error3)
             {
-                throw new COMException(Error3.GetType().FullName + "  " + Message); ;
+                throw new COMException(Error3.GetType().FullName + "  " + Message);
             }
             catch (Exception Error4)
             {
@@ -482,11 +482,11 @@ namespace KNmRpvedBD
             }
             catch (CommunicationException Error2)
             {
-                throw new COMException(Error2.GetType().FullName + "  " + Message); ;
+                throw new COMException(Error2.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException Error3)
             {
-                throw new COMException(Error3.GetType().FullName + "  " + Message); ;
+                throw new COMException(Error3.GetType().FullName + "  " + Message);
             }
             catch (Exception Error4)
             {
@@ -508,11 +508,11 @@ namespace KNmRpvedBD
             }
             catch (CommunicationException Error2)
             {
-                throw new COMException(Error2.GetType().FullName + "  " + Message); ;
+                throw new COMException(Error2.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException Error3)
             {
-                throw new COMException(Error3.GetType().FullName + "  " + Message); ;
+                throw new COMException(Error3.GetType().FullName + "  " + Message);
             }
             catch (Exception Error4)
             {
@@ -533,11 +533,11 @@ namespace KNmRpvedBD
             }
             catch (CommunicationException Error2)
             {
-                throw new COMException(Error2.GetType().FullName + "  " + Message); ;
+                throw new COMException(Error2.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException Error3)
             {
-                throw new COMException(Error3.GetType().FullName + "  " + Message); ;
+                throw new COMException(Error3.GetType().FullName + "  " + Message);
             }
             catch (Exception Error4)
             {
