@@ -499,8 +499,7 @@ namespace KNmRpvedBD
             try
             {
                 Object[] vpDataIN = (Object[])pDataIN;
-                int result = com.GenerarRMT(vpDataIN);
-                return result;
+                return com.GenerarRMT(vpDataIN);
             }
             catch (FaultException Error)
             {
