@@ -90,14 +90,14 @@ namespace KNmRpvedBD
             {
                 throw new COMException(Error.Message);
             }
-            catch (CommunicationException Error2)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 vReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (vReturn == null) return System.DBNull.Value;
                 else return vReturn;
             }
-            catch (TimeoutException Error3)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 vReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -146,14 +146,14 @@ namespace KNmRpvedBD
             {
                 throw new COMException(Error.Message);
             }
-            catch (CommunicationException Error2)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 Result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParams, ref OwnerData);
                 Params = "";
                 return Result;
             }
-            catch (TimeoutException Error3)
+            catch (TimeoutException)
             {
                 // A timeout here is retried with a new login, while AS_DataRequest and the
                 // metadata calls report the timeout as an error.
@@ -193,7 +193,7 @@ namespace KNmRpvedBD
             {
                 throw new COMException(Error.Message);
             }
-            catch (CommunicationException Error2)
+            catch (CommunicationException)
             {
                 // Only a lost connection is retried; a timeout shows the sign-in-again message.
                 InicializaServer();
@@ -223,7 +223,7 @@ namespace KNmRpvedBD
             {
                 throw new COMException(Error.Message);
             }
-            catch (CommunicationException Error2)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames(); 
@@ -248,7 +248,7 @@ namespace KNmRpvedBD
             {
                 throw new COMException(Error.Message);
             }  
-            catch (CommunicationException Error2)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData); 
@@ -272,7 +272,7 @@ namespace KNmRpvedBD
             {
                 throw new COMException(Error.Message);
             } 
-            catch (CommunicationException Error2)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); 
@@ -562,7 +562,7 @@ namespace KNmRpvedBD
             {
                 throw new COMException(Error.Message);
             }
-            catch (CommunicationException Error2)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 Object[] vpDataIN = (Object[])pDataIN;
@@ -571,7 +571,7 @@ namespace KNmRpvedBD
                 pDataOUT = vpDataOUT;
                 return result;
             }
-            catch (TimeoutException Error3)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 Object[] vpDataIN = (Object[])pDataIN;
